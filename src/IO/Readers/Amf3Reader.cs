@@ -207,7 +207,7 @@ namespace WcfFlashRemoting.IO.Readers
             {
                 string typeIdentifier = ReadAmf3String();
                 // After that come one bit for externalizable, one for dynamic, and the sealed
-                // member count in the remaining bits. Example: 0b1011 (after the first shift)
+                // member count in the remaining bits. Example: 0b1101 (after the first shift)
                 // means inline, not externalizable, dynamic, 1 member.
                 bool externalizable = (classHandle & 1) != 0;
                 classHandle >>= 1;

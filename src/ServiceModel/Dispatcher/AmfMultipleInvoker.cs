@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -96,8 +97,10 @@ namespace WcfFlashRemoting.ServiceModel.Dispatcher
                 replyMessage.AmfBody.Target = msg.AmfBody.Response + SuccessSuffix;
                 return replyMessage;
             }
-            catch (FaultException fe)
+            catch (Exception e) when (e is FaultException || (e as TargetInvocationException)?.InnerException is FaultException)
             {
+                // The service method may be called by reflection, which wraps its fault.
+                FaultException fe = e as FaultException ?? (FaultException)e.InnerException;
                 var type = fe.GetType();
                 // Walks up to FaultException or the generic FaultException<T> so that subclasses
                 // of a typed fault still expose their detail.
@@ -113,7 +116,7 @@ namespace WcfFlashRemoting.ServiceModel.Dispatcher
                     var dataContract = faultDetailType.GetCustomAttributes(typeof(DataContractAttribute), false).FirstOrDefault() as DataContractAttribute;
                     faultMessage.AmfBody.Content = new AmfFault()
                         {
-                            code = fe.Code.ToString(),
+                            code = fe.Code.Name,
                             level = "error",
                             description = fe.Reason.ToString(),
                             details = type.GetProperty("Detail").GetValue(fe, null),
