@@ -143,13 +143,13 @@ namespace WcfFlashRemoting.IO.Writers
             {
                 WriteTypeCode(Amf0TypeCode.LongString);
                 writer.Write(bytes.Length);
-                writer.Write(bytes);
             }
             else
             {
                 WriteTypeCode(Amf0TypeCode.String);
-                WriteUTF(value);
+                writer.Write((ushort)bytes.Length);
             }
+            writer.Write(bytes);
         }
 
         /// <summary>
