@@ -155,8 +155,8 @@ namespace WcfFlashRemoting.IO.Readers
             // value is converted to local time as AMF3 dates are.
             double milliseconds = reader.ReadDouble();
             reader.ReadUInt16();
-            DateTime converter = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
-            return converter.ToLocalTime();
+            DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
+            return dateTime.ToLocalTime();
         }
     }
 }

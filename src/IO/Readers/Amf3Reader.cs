@@ -12,7 +12,7 @@ namespace WcfFlashRemoting.IO.Readers
     /// </summary>
     internal class Amf3Reader : Amf0Reader
     {
-        private delegate object ObjectLoader(int var);
+        private delegate object ObjectLoader(int handle);
 
         /// <summary>
         /// Objects, strings and traits use separate reference tables, each indexed from zero in the
@@ -94,17 +94,15 @@ namespace WcfFlashRemoting.IO.Readers
         /// </summary>
         private object ReadAmf3ObjectOrReference(ObjectLoader loader)
         {
-            int arraySize = ReadAmf3Int();
-            bool isReference = (arraySize & 1) == 0;
-            arraySize >>= 1;
+            int handle = ReadAmf3Int();
+            bool isReference = (handle & 1) == 0;
+            handle >>= 1;
             if (!isReference)
             {
-                int handle = arraySize;
                 return loader(handle);
             }
             else
             {
-                int handle = arraySize;
                 return ReadAmf3Reference(handle);
             }
         }
@@ -149,8 +147,7 @@ namespace WcfFlashRemoting.IO.Readers
                 AddAmf3ObjectReference(array);
                 for (int i = 0; i < arraySize; i++)
                 {
-                    object item = ReadAmf3Content();
-                    array[i] = item;
+                    array[i] = ReadAmf3Content();
                 }
                 return array;
             }
@@ -161,13 +158,11 @@ namespace WcfFlashRemoting.IO.Readers
             AddAmf3ObjectReference(hashtable);
             for (; !string.IsNullOrEmpty(name); name = ReadAmf3String())
             {
-                object item = ReadAmf3Content();
-                hashtable.Add(name, item);
+                hashtable.Add(name, ReadAmf3Content());
             }
             for (int i = 0; i < arraySize; i++)
             {
-                object item = ReadAmf3Content();
-                hashtable.Add(i.ToString(), item);
+                hashtable.Add(i.ToString(), ReadAmf3Content());
             }
             return hashtable;
         }
@@ -176,24 +171,22 @@ namespace WcfFlashRemoting.IO.Readers
         {
             // The value is milliseconds since 1970-01-01 UTC; for example, 86400000 gives
             // 1970-01-02 00:00 UTC before local conversion.
-            double total_ms_2001 = reader.ReadDouble();
-            DateTime absoluteRefernece = new DateTime(1970, 1, 1, 0, 0, 0);
-            DateTime converter = absoluteRefernece.AddMilliseconds(total_ms_2001);
-            converter = DateTime.SpecifyKind(converter, DateTimeKind.Utc);
+            double milliseconds = reader.ReadDouble();
+            DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0);
+            DateTime dateTime = unixEpoch.AddMilliseconds(milliseconds);
+            dateTime = DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
             // AMF3 object is based on UTC values. To compare the converted object to local time values, convert this UTC
             // datetime object to local time.
-            converter = converter.ToLocalTime();
-            AddAmf3ObjectReference(converter);
-            return converter;
+            dateTime = dateTime.ToLocalTime();
+            AddAmf3ObjectReference(dateTime);
+            return dateTime;
         }
 
         private object ReadAmf3Object(int classHandle)
         {
-
             ClassDefinition classDefinition = ReadAmfClassDefinition(classHandle);
 
-            object result = ReadAmf3Object(classDefinition);
-            return result;
+            return ReadAmf3Object(classDefinition);
         }
 
         private ClassDefinition ReadAmfClassDefinition(int classHandle)
@@ -251,9 +244,7 @@ namespace WcfFlashRemoting.IO.Readers
 
             for (int i = 0; i < classDefinition.Members.Length; i++)
             {
-                string name = classDefinition.Members[i].Name;
-                object value = ReadAmf3Content();
-                dictionary.Properties[name] = value;
+                dictionary.Properties[classDefinition.Members[i].Name] = ReadAmf3Content();
             }
 
             if (classDefinition.Dynamic)
@@ -262,8 +253,7 @@ namespace WcfFlashRemoting.IO.Readers
                 // overwrites an earlier one with the same name.
                 for (string name = ReadAmf3String(); !string.IsNullOrEmpty(name); name = ReadAmf3String())
                 {
-                    object value = ReadAmf3Content();
-                    dictionary.Properties[name] = value;
+                    dictionary.Properties[name] = ReadAmf3Content();
                 }
             }
 
@@ -294,24 +284,24 @@ namespace WcfFlashRemoting.IO.Readers
 
         private string ReadAmf3String()
         {
-            int preAmf3StringHandle = ReadAmf3Int();
-            bool isReference = (preAmf3StringHandle & 1) == 0;
-            preAmf3StringHandle >>= 1;
+            int handle = ReadAmf3Int();
+            bool isReference = (handle & 1) == 0;
+            handle >>= 1;
             if (!isReference)
             {
-                int charCount = preAmf3StringHandle;
+                int byteCount = handle;
                 // An empty string is never added to the reference table, so string reference
                 // indexes do not count it.
-                if (charCount == 0) // 'Empty' string
+                if (byteCount == 0) // 'Empty' string
                     return string.Empty;
-                EnsureAvailable(charCount);
-                string bstr = ReadUTF(charCount);
-                AddStringReference(bstr);
-                return bstr;
+                EnsureAvailable(byteCount);
+                string value = ReadUTF(byteCount);
+                AddStringReference(value);
+                return value;
             }
             else
             {
-                return ReadStringReference(preAmf3StringHandle);
+                return ReadStringReference(handle);
             }
         }
 
@@ -333,39 +323,37 @@ namespace WcfFlashRemoting.IO.Readers
         /// </summary>
         private int ReadAmf3Int()
         {
-
             int decoded = reader.ReadByte();
 
             if (decoded < 128) return decoded;
             decoded = (decoded & 0x7f) << 7;
 
-            int bite = reader.ReadByte();
-            if (bite < 128)
+            int nextByte = reader.ReadByte();
+            if (nextByte < 128)
             {
-                decoded = decoded | bite;
+                decoded = decoded | nextByte;
             }
             else
             {
-                decoded = (decoded | bite & 0x7f) << 7;
+                decoded = (decoded | nextByte & 0x7f) << 7;
 
-                bite = reader.ReadByte();
-                if (bite < 128)
+                nextByte = reader.ReadByte();
+                if (nextByte < 128)
                 {
-                    decoded = decoded | bite;
+                    decoded = decoded | nextByte;
                 }
                 else
                 {
-                    decoded = (decoded | bite & 0x7f) << 8;
-                    bite = reader.ReadByte();
-                    decoded = decoded | bite;
+                    decoded = (decoded | nextByte & 0x7f) << 8;
+                    nextByte = reader.ReadByte();
+                    decoded = decoded | nextByte;
                 }
             }
 
             int mask = 1 << 28;
             // Sign-extends from bit 28: 0x1FFFFFFF becomes -1. Header callers then shift right,
             // which keeps the sign.
-            int result = -(decoded & mask) | decoded;
-            return result;
+            return -(decoded & mask) | decoded;
         }
     }
 }
