@@ -40,9 +40,14 @@ namespace WcfFlashRemoting.AmfObjects
         /// </summary>
         Reference = 0x7,
         /// <summary>
-        /// Values 0x8 and 0x9 are listed here without descriptions.
+        /// Associative array where the data type is identified by this code is a 32-bit count, using network byte
+        /// order, followed by name-value pairs that end as an object's do.
         /// </summary>
         AssociativeArray = 0x8,
+        /// <summary>
+        /// End of object where the data type is identified by this code follows the empty name that ends an object's
+        /// name-value pairs.
+        /// </summary>
         EndOfObject = 0x9,
         /// <summary>
         /// Array where the data type is identified by this code indicates that the AMF parser should interpret the

@@ -47,7 +47,7 @@ namespace WcfFlashRemoting.AmfObjects
         DateTime = 0x8,
         /// <summary>
         /// Array. Enough details to make you sick... Words can't express how bad this array serialization system is. Not
-        /// bad compared to AMF0 or AMF1, but certainly as bad compared to Hessian bigendian BinaryReader or JSON.
+        /// bad compared to AMF0 or AMF1, but certainly as bad compared to Hessian or JSON.
         /// </summary>
         Array = 0x9,
         /// <summary>
@@ -56,13 +56,13 @@ namespace WcfFlashRemoting.AmfObjects
         /// </summary>
         Object = 0xa,
         /// <summary>
-        /// XML text. The rather 'nice' property of this object type is that if ActionScript 3's AS3, r3 E4X parser doesn't
+        /// XML text. The rather 'nice' property of this object type is that if ActionScript 3's E4X parser doesn't
         /// cut it, the handler for it can easily be overridden and something else can be snapped in, like dom4j or
         /// System.Xml.XmlDocument.
         /// </summary>
         Xml = 0xb,
         /// <summary>
-        /// Extension of XML type. Similiar to Type.Xml but without support for name spaces.
+        /// Extension of XML type. Similar to Type.Xml but without support for name spaces.
         /// </summary>
         Xml2 = 0x7,
         /// <summary>
