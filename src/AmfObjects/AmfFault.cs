@@ -1,6 +1,4 @@
-using System.Linq;
 using System.Runtime.Serialization;
-
 
 namespace WcfFlashRemoting.AmfObjects
 {

@@ -68,12 +68,12 @@ namespace WcfFlashRemoting.ServiceModel.Dispatcher
 
         private AmfMessage PerformOperation(object instance, AmfMessage msg, DispatchOperation op)
         {
-            object[] individualOutputs = op.Invoker.AllocateInputs();
+            object[] parameters = op.Invoker.AllocateInputs();
             try
             {
                 // A request that cannot be deserialized becomes a contract fault for that call
                 // only, and the other calls in the batch still run.
-                op.Formatter.DeserializeRequest(msg, individualOutputs);
+                op.Formatter.DeserializeRequest(msg, parameters);
             }
             catch
             {
@@ -92,8 +92,8 @@ namespace WcfFlashRemoting.ServiceModel.Dispatcher
             }
             try
             {
-                var result = op.Invoker.Invoke(instance, individualOutputs, out individualOutputs);
-                AmfMessage replyMessage = op.Formatter.SerializeReply(msg.Version, individualOutputs, result) as AmfMessage;
+                var result = op.Invoker.Invoke(instance, parameters, out parameters);
+                AmfMessage replyMessage = op.Formatter.SerializeReply(msg.Version, parameters, result) as AmfMessage;
                 replyMessage.AmfBody.Target = msg.AmfBody.Response + SuccessSuffix;
                 return replyMessage;
             }
