@@ -29,7 +29,7 @@ namespace WcfFlashRemoting.IO.Readers
         }
 
         /// <summary>
-        /// Called when [new bytes read].
+        /// Clears the reference tables before a new top-level value.
         /// </summary>
         protected override void Reset()
         {
